@@ -1,0 +1,11 @@
+using Microsoft.AspNetCore.Builder;
+
+namespace Evvovik.Hosting.Security
+{
+    /// <summary>
+    /// Marker options type needed by the fallback authentication handler and middleware.
+    /// </summary>
+    public class UnauthorizedOptions : AuthenticationOptions
+    {
+    }
+}
