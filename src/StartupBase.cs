@@ -188,9 +188,10 @@ namespace Evvovik.Hosting
 
       services.AddSingleton<IDiscoveryMember, DiscoveryMember>();
       services.AddTransient<IDiscoveryClient, DiscoveryClient>();
+      services.AddTransient<IDiscoverer, DiscoveryClient>();
 
       services.AddTransient<IServiceConsumer, ServiceConsumer>();
-      services.AddTransient<AuthenticationServiceDiscovery>();
+      services.AddTransient<Evvovik.Configuration.Web.Services.IAuthenticationServerDiscovery, AuthenticationServiceDiscovery>();
       services.AddSingleton<LoggingForwarderServiceDiscovery>();
       services.AddSingleton<DiscoveryRuntimeInfo>();
 
@@ -263,6 +264,7 @@ namespace Evvovik.Hosting
         .AddMvc(
           (options) =>
           {
+            options.EnableEndpointRouting = false;
             options.Filters.AddService(typeof(EvvovikActionFilter));
             options.Filters.AddService(typeof(EvvovikExceptionFilter));
 
@@ -270,10 +272,10 @@ namespace Evvovik.Hosting
             options.OutputFormatters.Clear();
             // DefaultSettings is invoked each time, so each formatter gets its own settings
             // instance.
-            options.OutputFormatters.Add(new JsonOutputFormatter(JsonConvert.DefaultSettings(), ArrayPool<char>.Create()));
+            options.OutputFormatters.Add(new NewtonsoftJsonOutputFormatter(JsonConvert.DefaultSettings(), ArrayPool<char>.Create(), options, new Microsoft.AspNetCore.Mvc.MvcNewtonsoftJsonOptions()));
 
-            options.InputFormatters.RemoveType<JsonInputFormatter>();
-            options.InputFormatters.Add(new JsonInputFormatter(logger, JsonConvert.DefaultSettings(), ArrayPool<char>.Create(), new DefaultObjectPoolProvider()));
+            options.InputFormatters.RemoveType<NewtonsoftJsonInputFormatter>();
+            options.InputFormatters.Add(new NewtonsoftJsonInputFormatter(logger, JsonConvert.DefaultSettings(), ArrayPool<char>.Create(), new DefaultObjectPoolProvider(), options, new Microsoft.AspNetCore.Mvc.MvcNewtonsoftJsonOptions()));
 
             // IPAddress values are not validated member by member, which stops the validator from
             // walking into the members of an address.
@@ -281,7 +283,7 @@ namespace Evvovik.Hosting
           }
         )
         .AddApplicationPart(typeof(ServerController).GetTypeInfo().Assembly)
-        .AddJsonOptions((options) => {
+        .AddNewtonsoftJson((options) => {
           // Clearing the naming strategy keeps property names as declared in C# rather than
           // camel-casing them.
           var resolver = options.SerializerSettings.ContractResolver as Newtonsoft.Json.Serialization.DefaultContractResolver;

@@ -82,7 +82,7 @@ namespace Evvovik.Hosting.Configuration
                     .AddEnvironmentVariables();
 
                 // Sets some key values and then completes the build of this.
-                InitializeBuilder(builder, cancellationToken).Wait();
+                InitializeBuilder(builder, cancellationToken).GetAwaiter().GetResult();
 
                 // Build runs after InitializeBuilder so the in-memory server URLs added there are
                 // part of the final configuration.

@@ -1,7 +1,10 @@
 using IdentityModel.AspNetCore.ScopeValidation;
+using Microsoft.AspNetCore.Authentication;
+using Microsoft.AspNetCore.Authentication.JwtBearer;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Options;
 using Microsoft.IdentityModel.Protocols;
 using Microsoft.IdentityModel.Protocols.OpenIdConnect;
 using System;
@@ -33,7 +36,10 @@ namespace Evvovik.Hosting.Security
 
                 // Order matters: the bearer handler must run before scope validation so the scope
                 // check sees the authenticated principal.
-                app.UseJwtBearerAuthentication(jwtOptions);
+                app.ApplicationServices.GetRequiredService<IOptionsMonitorCache<JwtBearerOptions>>().TryAdd(JwtBearerDefaults.AuthenticationScheme, jwtOptions);
+                app.ApplicationServices.GetRequiredService<IAuthenticationSchemeProvider>().AddScheme(new AuthenticationScheme(JwtBearerDefaults.AuthenticationScheme, null, typeof(JwtBearerHandler)));
+                app.ApplicationServices.GetRequiredService<IOptions<AuthenticationOptions>>().Value.DefaultAuthenticateScheme = JwtBearerDefaults.AuthenticationScheme;
+                app.UseAuthentication();
 
                 // Requests whose token lacks the "sironaconfiguration" scope are refused here.
                 app.AllowScopes(new ScopeValidationOptions
@@ -42,7 +48,7 @@ namespace Evvovik.Hosting.Security
                     {
                         "sironaconfiguration"
                     },
-                    AuthenticationScheme = jwtOptions.AuthenticationScheme
+                    AuthenticationScheme = JwtBearerDefaults.AuthenticationScheme
                 });
 
                 // Registered last so that requests with no usable token get a challenge from the
@@ -71,6 +77,7 @@ namespace Evvovik.Hosting.Security
                                                                                             new OpenIdConnectConfigurationRetriever(),
                                                                                             docRetriever),
                 RequireHttpsMetadata = false,
+                MapInboundClaims = false,
                 TokenValidationParameters =
                 {
                     ValidateAudience = false,

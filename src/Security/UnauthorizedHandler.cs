@@ -1,4 +1,7 @@
 using Microsoft.AspNetCore.Authentication;
+using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Options;
+using System.Text.Encodings.Web;
 using System.Threading.Tasks;
 
 namespace Evvovik.Hosting.Security
@@ -8,6 +11,11 @@ namespace Evvovik.Hosting.Security
     /// </summary>
     public class UnauthorizedHandler : AuthenticationHandler<UnauthorizedOptions>
     {
+        public UnauthorizedHandler(IOptionsMonitor<UnauthorizedOptions> options, ILoggerFactory logger, UrlEncoder encoder)
+            : base(options, logger, encoder)
+        {
+        }
+
         protected override Task<AuthenticateResult> HandleAuthenticateAsync() =>
             Task.FromResult(AuthenticateResult.Fail("No auth token found."));
     }

@@ -1,28 +1,29 @@
 using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Http;
-using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
-using System.Text.Encodings.Web;
+using System.Threading.Tasks;
 
 namespace Evvovik.Hosting.Security
 {
     /// <summary>
-    /// Ignores the injected options and always uses automatic challenge so unauthenticated requests
-    /// get a challenge response.
+    /// Registers the fallback scheme as the default challenge, so unauthenticated requests get a
+    /// challenge response from <see cref="UnauthorizedHandler" />.
     /// </summary>
-    public class UnauthorizedMiddleware : AuthenticationMiddleware<UnauthorizedOptions>
+    public class UnauthorizedMiddleware
     {
+        public const string SchemeName = "Unauthorized";
+
+        private readonly RequestDelegate _next;
+
         public UnauthorizedMiddleware(RequestDelegate next,
-                                          IOptions<UnauthorizedOptions> options,
-                                          ILoggerFactory loggerFactory,
-                                          UrlEncoder encoder)
-            : base(next, new OptionsWrapper<UnauthorizedOptions>(new UnauthorizedOptions
-            {
-                AutomaticChallenge = true,
-            }), loggerFactory, encoder)
+                                          IAuthenticationSchemeProvider schemes,
+                                          IOptions<AuthenticationOptions> options)
         {
+            _next = next;
+            schemes.AddScheme(new AuthenticationScheme(SchemeName, null, typeof(UnauthorizedHandler)));
+            options.Value.DefaultChallengeScheme = SchemeName;
         }
 
-        protected override AuthenticationHandler<UnauthorizedOptions> CreateHandler() => new UnauthorizedHandler();
+        public Task Invoke(HttpContext context) => _next(context);
     }
 }

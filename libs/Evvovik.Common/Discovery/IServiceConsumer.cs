@@ -1,0 +1,9 @@
+namespace Evvovik.Discovery
+{
+    /// <summary>
+    /// Consumes discovered services.
+    /// </summary>
+    public interface IServiceConsumer
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Evvovik
+{
+    /// <summary>
+    /// Gives the current time.
+    /// </summary>
+    public interface IDateTimeProvider
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Evvovik
+{
+    /// <summary>
+    /// Gives new identifiers.
+    /// </summary>
+    public interface IGuidProvider
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Evvovik.IO
+{
+    /// <summary>
+    /// File system access.
+    /// </summary>
+    public interface IFileSystem
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Evvovik.Json
+{
+    /// <summary>
+    /// JSON helpers.
+    /// </summary>
+    public interface IJsonUtility
+    {
+    }
+}

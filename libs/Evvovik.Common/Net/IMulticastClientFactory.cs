@@ -1,0 +1,9 @@
+namespace Evvovik.Net
+{
+    /// <summary>
+    /// Creates multicast clients.
+    /// </summary>
+    public interface IMulticastClientFactory
+    {
+    }
+}

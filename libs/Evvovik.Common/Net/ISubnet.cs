@@ -1,0 +1,9 @@
+namespace Evvovik.Net
+{
+    /// <summary>
+    /// Subnet calculations.
+    /// </summary>
+    public interface ISubnet
+    {
+    }
+}

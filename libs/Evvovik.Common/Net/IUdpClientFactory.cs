@@ -1,0 +1,9 @@
+namespace Evvovik.Net
+{
+    /// <summary>
+    /// Creates UDP clients.
+    /// </summary>
+    public interface IUdpClientFactory
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Evvovik.Registration
+{
+    /// <summary>
+    /// Creates registration clients.
+    /// </summary>
+    public interface IRegistrationClientFactory
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Evvovik.Registration
+{
+    /// <summary>
+    /// Creates service clients.
+    /// </summary>
+    public interface IServiceClientFactory
+    {
+    }
+}

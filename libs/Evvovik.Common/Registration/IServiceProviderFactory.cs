@@ -1,0 +1,9 @@
+namespace Evvovik.Registration
+{
+    /// <summary>
+    /// Creates service providers.
+    /// </summary>
+    public interface IServiceProviderFactory
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Evvovik.Threading
+{
+    /// <summary>
+    /// Creates periodic tasks.
+    /// </summary>
+    public interface IPeriodicTaskFactory
+    {
+    }
+}

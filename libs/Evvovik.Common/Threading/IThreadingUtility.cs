@@ -1,0 +1,9 @@
+namespace Evvovik.Threading
+{
+    /// <summary>
+    /// Threading helpers.
+    /// </summary>
+    public interface IThreadingUtility
+    {
+    }
+}
