@@ -544,8 +544,8 @@ namespace Evvovik.Hosting
       // have run.
       using (var scope = app.ApplicationServices.GetRequiredService<IServiceScopeFactory>().CreateScope())
       {
-        var discoveryDatabaseContet = scope.ServiceProvider.GetRequiredService<Evvovik.Discovery.Sql.DiscoveryDatabaseContext>();
-        discoveryDatabaseContet.ApplyMigrations();
+        var discoveryDatabaseContext = scope.ServiceProvider.GetRequiredService<Evvovik.Discovery.Sql.DiscoveryDatabaseContext>();
+        discoveryDatabaseContext.ApplyMigrations();
       }
 
       // Any origin, header and method is allowed for every request.
