@@ -11,8 +11,8 @@ namespace Evvovik.Hosting.Security
     /// </summary>
     public class UnauthorizedHandler : AuthenticationHandler<UnauthorizedOptions>
     {
-        public UnauthorizedHandler(IOptionsMonitor<UnauthorizedOptions> options, ILoggerFactory logger, UrlEncoder encoder)
-            : base(options, logger, encoder)
+        public UnauthorizedHandler(IOptionsMonitor<UnauthorizedOptions> options, ILoggerFactory loggerFactory, UrlEncoder encoder)
+            : base(options, loggerFactory, encoder)
         {
         }
 
