@@ -2,7 +2,7 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using System;
-using ClaimsPrincipalExtensions = Evvovik.Security.ClaimsPrincipalExtensions;
+using Evvovik.Security;
 
 namespace Evvovik.Hosting.Controllers
 {
