@@ -26,9 +26,7 @@ namespace Evvovik.Hosting.Controllers
         [HttpGet("IsService")]
         public IActionResult IsService(string serviceName, string fingerprint)
         {
-            bool result = HasService(serviceName, fingerprint);
-
-            return Json(result);
+            return Json(HasService(serviceName, fingerprint));
         }
 
         /// <summary>
@@ -37,7 +35,7 @@ namespace Evvovik.Hosting.Controllers
         /// </summary>
         private bool HasService(string serviceName, string fingerprint)
         {
-            foreach (ServiceRegistrationInfo serviceRegistrationInfo in this._mediator.Services)
+            foreach (ServiceRegistrationInfo serviceRegistrationInfo in _mediator.Services)
             {
                 if (serviceRegistrationInfo.ServiceName == serviceName && serviceRegistrationInfo.HardwareFingerprint == fingerprint)
                 {
