@@ -26,7 +26,7 @@ namespace Evvovik.Hosting.Configuration
         #region Public Properties
 
         /// <summary>
-        /// Gets the scheme (e.g. "http://" or "https://".  Retrieved from config.
+        /// Gets the scheme (e.g. "http" or "https"). Retrieved from config.
         /// </summary>
         public string Scheme { get; private set; }
 
