@@ -9,7 +9,7 @@ using Xunit;
 namespace Evvovik.Hosting.Tests
 {
     /// <summary>
-    /// Reading hosting.json (job 1).
+    /// Reading hosting.json.
     /// </summary>
     public class ConfigurationTests
     {

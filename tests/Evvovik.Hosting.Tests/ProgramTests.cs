@@ -18,7 +18,7 @@ using Xunit;
 namespace Evvovik.Hosting.Tests
 {
     /// <summary>
-    /// The jobs of the back end, through the started program.
+    /// The endpoints and the document retriever of the back end, through the started program.
     /// </summary>
     [Collection("program")]
     public class ProgramTests : IClassFixture<BackEnd>

@@ -31,7 +31,7 @@ using Xunit;
 namespace Evvovik.Hosting.Tests
 {
     /// <summary>
-    /// The rules that the jobs rest on.
+    /// The rules beneath the endpoints: the lock, discovery seeding, logging, JSON, pinning and configuration.
     /// </summary>
     [Collection("program")]
     public class RuleTests
